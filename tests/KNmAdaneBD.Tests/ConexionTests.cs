@@ -1,6 +1,4 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using KNmAdaneBD;
 using Xunit;
 
@@ -11,11 +9,7 @@ namespace KNmAdaneBD.Tests
         [Fact]
         public void ProgramLoginSinServidorDevuelveCeroConElError()
         {
-            TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
-            libre.Start();
-            String puerto = ((IPEndPoint)libre.LocalEndpoint).Port.ToString();
-            libre.Stop();
-
+            String puerto = ServidorFixture.PuertoLibre();
             KNmAdane adane = new KNmAdane();
             adane.Set_Appserver("localhost", puerto);
             Object salida;
