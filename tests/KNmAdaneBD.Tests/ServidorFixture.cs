@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 
 namespace KNmAdaneBD.Tests
 {
@@ -40,13 +39,12 @@ namespace KNmAdaneBD.Tests
             ProcessStartInfo inicio = new ProcessStartInfo("mono", Path.Combine(raiz, "stubs", "KNmAdaneServer", "bin", "KNmAdaneServer.exe") + " " + Puerto);
             inicio.RedirectStandardOutput = true;
             proceso = Process.Start(inicio);
-            ManualResetEventSlim escuchando = new ManualResetEventSlim();
-            proceso.OutputDataReceived += (sender, e) => escuchando.Set();
-            proceso.BeginOutputReadLine();
-            if (!escuchando.Wait(30000))
+            // Its first line says that it listens; the rest is read away so that it never blocks.
+            if (proceso.StandardOutput.ReadLine() == null)
             {
-                throw new TimeoutException("KNmAdaneServer no inicio en el puerto " + Puerto);
+                throw new InvalidOperationException("KNmAdaneServer no inicio en el puerto " + Puerto);
             }
+            proceso.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
         }
 
         public void Reiniciar()
