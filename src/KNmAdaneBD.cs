@@ -51,10 +51,9 @@ namespace KNmAdaneBD
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            // ProgramLogin returns 0 on a communication or timeout failure, so only a server
-            // result of 1 stops the reconnect here; on 0 the caller retries on a channel that may
-            // still be unreachable.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // ProgramLogin returns 0 on a communication or timeout failure too, leaving the channel
+            // faulted; that stops the reconnect with its reason, as a server result of 1 does.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || (com as System.ServiceModel.ICommunicationObject).State == System.ServiceModel.CommunicationState.Faulted)
             {
                 throw new COMException(g_Txterror);
             }
@@ -64,8 +63,15 @@ namespace KNmAdaneBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel without closing the old one, so a reconnect leaves the previous
-            // channel to be collected rather than closed.
+            // Closes the previous channel; where its connection is lost, Close throws and it is aborted.
+            try
+            {
+                Dispose();
+            }
+            catch (System.Exception)
+            {
+                (com as System.ServiceModel.ICommunicationObject).Abort();
+            }
             com = new ServiceWrapper<ServiceReference.IKNmAdaneWCF>(valueA, valueB).Channel;
         }
 
