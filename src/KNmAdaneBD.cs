@@ -8,7 +8,7 @@ namespace KNmAdaneBD
     [Guid("BE373069-71AF-49AE-BD41-C25668F5351F")]
     public interface IKNmAdane
     {
-        void Set_Appserver(String valueA, String valueB);
+        void Set_Appserver(String server, String port);
         Int32 ProgramLogin(Object p_data_in, out Object p_data_out, out String p_txtError);
         Int32 Generic(Object pDataIN, out Object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -36,8 +36,8 @@ namespace KNmAdaneBD
         Object g_data_in;
         Object g_data_out;
         String g_Txterror;
-        String g_valueA;
-        String g_valueB;
+        String g_server;
+        String g_port;
 
         public KNmAdane()
         {
@@ -50,7 +50,7 @@ namespace KNmAdaneBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_port);
             // ProgramLogin returns 0 on a communication or timeout failure too, leaving the channel
             // faulted; that stops the reconnect with its reason, as a server result of 1 does.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || (com as System.ServiceModel.ICommunicationObject).State == System.ServiceModel.CommunicationState.Faulted)
@@ -59,10 +59,10 @@ namespace KNmAdaneBD
             }
         }
 
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String server, String port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = server;
+            g_port = port;
             // Closes the previous channel; where its connection is lost, Close throws and it is aborted.
             try
             {
@@ -72,7 +72,7 @@ namespace KNmAdaneBD
             {
                 (com as System.ServiceModel.ICommunicationObject).Abort();
             }
-            com = new ServiceWrapper<ServiceReference.IKNmAdaneWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKNmAdaneWCF>(server, port).Channel;
         }
 
         /// <summary>
