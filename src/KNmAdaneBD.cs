@@ -304,9 +304,8 @@ namespace KNmAdaneBD
                 g_data_in = p_data_in;
                 // Input must be an object array; anything else raises InvalidCastException,
                 // reported through the general catch.
-                Object[] pDataIN = (Object[])p_data_in;
                 Object[] pDataOUT;
-                returnValue = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                returnValue = com.ProgramLogin((Object[])p_data_in, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return returnValue;
             }
@@ -420,10 +419,9 @@ namespace KNmAdaneBD
         {
             try
             {
-                Object[] pArrProgramaTemp = (Object[])pArrPrograma;
                 Object[] pDataOUTTemp;
 
-                com.BuscarPathProgramaArreglo(pArrProgramaTemp, pStParams, pStTipUsua, pStCodUsua, out pDataOUTTemp);
+                com.BuscarPathProgramaArreglo((Object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUTTemp);
                 pDataOUT = pDataOUTTemp;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -448,9 +446,7 @@ namespace KNmAdaneBD
         {
             try
             {
-                Object[] pDataInTemp = (Object[])pDataIN;
-                Int32 returnValue = com.GenerarRMT(pDataInTemp);
-                return returnValue;
+                return com.GenerarRMT((Object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -474,8 +470,7 @@ namespace KNmAdaneBD
         {
             try
             {
-                Object[] pDataInTemp = (Object[])pDataIN;
-                com.AsignaEmpresa(pDataInTemp);
+                com.AsignaEmpresa((Object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -505,9 +500,8 @@ namespace KNmAdaneBD
             {
                 // A non-array input fails here with InvalidCastException, reported through the
                 // general catch without a retry.
-                Object[] pDataInTemp = (Object[])pDataIN;
                 Object[] pDataOUTTemp;
-                Int32 returnValue = com.EjecutarSQL(pDataInTemp, out pDataOUTTemp, out pStError);
+                Int32 returnValue = com.EjecutarSQL((Object[])pDataIN, out pDataOUTTemp, out pStError);
                 pDataOUT = pDataOUTTemp;
                 return returnValue;
             }
@@ -518,18 +512,16 @@ namespace KNmAdaneBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                Object[] pDataInTemp = (Object[])pDataIN;
                 Object[] pDataOUTTemp;
-                Int32 returnValue = com.EjecutarSQL(pDataInTemp, out pDataOUTTemp, out pStError);
+                Int32 returnValue = com.EjecutarSQL((Object[])pDataIN, out pDataOUTTemp, out pStError);
                 pDataOUT = pDataOUTTemp;
                 return returnValue;
             }
             catch (System.TimeoutException ex)
             {
                 InicializaServer();
-                Object[] pDataInTemp = (Object[])pDataIN;
                 Object[] pDataOUTTemp;
-                Int32 returnValue = com.EjecutarSQL(pDataInTemp, out pDataOUTTemp, out pStError);
+                Int32 returnValue = com.EjecutarSQL((Object[])pDataIN, out pDataOUTTemp, out pStError);
                 pDataOUT = pDataOUTTemp;
                 return returnValue;
             }
