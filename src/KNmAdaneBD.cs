@@ -93,13 +93,13 @@ namespace KNmAdaneBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 Object returnObj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return returnObj == null ? System.DBNull.Value : returnObj;
             }
-            catch (System.TimeoutException ex)
+            catch (System.TimeoutException)
             {
                 InicializaServer();
                 Object returnObj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -139,14 +139,14 @@ namespace KNmAdaneBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 Object returnObj = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pDataInTemp, ref OwnerData);
                 Params = "";
                 return returnObj;
             }
-            catch (System.TimeoutException ex)
+            catch (System.TimeoutException)
             {
                 InicializaServer();
                 Object returnObj = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pDataInTemp, ref OwnerData);
@@ -174,7 +174,7 @@ namespace KNmAdaneBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, pDataInTemp);
@@ -199,7 +199,7 @@ namespace KNmAdaneBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -224,7 +224,7 @@ namespace KNmAdaneBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -249,7 +249,7 @@ namespace KNmAdaneBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -509,7 +509,7 @@ namespace KNmAdaneBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 Object[] pDataOUTTemp;
@@ -517,7 +517,7 @@ namespace KNmAdaneBD
                 pDataOUT = pDataOUTTemp;
                 return returnValue;
             }
-            catch (System.TimeoutException ex)
+            catch (System.TimeoutException)
             {
                 InicializaServer();
                 Object[] pDataOUTTemp;
